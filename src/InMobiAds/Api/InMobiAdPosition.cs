@@ -1,0 +1,13 @@
+namespace InMobiAds.Api {
+
+	public enum InMobiAdPosition {
+		TopLeft,
+		TopCenter,
+		TopRight,
+		Centered,
+		BottomLeft,
+		BottomCenter,
+		BottomRight
+	}
+
+}
