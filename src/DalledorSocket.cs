@@ -56,7 +56,7 @@ public class DalledorSocket
         // Connect is websocket-sharp's blocking call, so constructing this object waits on the
         // connection attempt.
         string uri = "ws://" + (GlobalData.IS_PRODUCTION ? "prod.game-server.example" : "dev.game-server.example") + ":8082/ws";
-        WebSocket = new WebSocket(uri);
+        WebSocket = new WebSocket(GlobalData.ServerAddress(uri));
         // Handlers are attached before Connect so that the open event is not missed.
         WebSocket.OnOpen += OnOpenHandler;
         WebSocket.OnMessage += OnMessageHandler;

@@ -39,7 +39,7 @@ public class FriendsRequestsMenu : MonoBehaviour
         if (Input.GetKeyDown(KeyCode.Escape))
         {
             // Back closes the open profile popup before it leaves the scene.
-            if (!userProfile.IsProfileOpen)
+            if (userProfile.IsProfileOpen)
             {
                 userProfile.PopUpCanelButtonTapped();
             }

@@ -1114,7 +1114,7 @@ public class GameSettings : MonoBehaviour
                     JSONObject socketMsg = new JSONObject();
                     socketMsg.AddString("usid", Usid);
                     socketMsg.AddString("rid", GameStart.rid);
-                    SocketUtils.SendMessage("gover", socketMsg.ToString());
+                    SocketUtils.SendMessage("gover", socketMsg.ToJsonObjectString());
                 }
 
             }

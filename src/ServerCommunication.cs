@@ -84,6 +84,14 @@ public class ServerCommunication {
 				USER_EXISTS_CHECK_URL = "http://game-dev.example/hc/v1/regcheck/";
 				APP_VERSION_URL = "http://game-dev.example/appname?appName=konane&Os=android";
 			}
+			CUSTOMER_SERVER_URL = GlobalData.ServerAddress (CUSTOMER_SERVER_URL);
+			CUSTOMER_GAME_SERVER_URL = GlobalData.ServerAddress (CUSTOMER_GAME_SERVER_URL);
+			LEADERBOARD_URL = GlobalData.ServerAddress (LEADERBOARD_URL);
+			GAME_HISTORY_URL = GlobalData.ServerAddress (GAME_HISTORY_URL);
+			FRIEND_URL = GlobalData.ServerAddress (FRIEND_URL);
+			DELETE_FRIEND_URL = GlobalData.ServerAddress (DELETE_FRIEND_URL);
+			USER_EXISTS_CHECK_URL = GlobalData.ServerAddress (USER_EXISTS_CHECK_URL);
+			APP_VERSION_URL = GlobalData.ServerAddress (APP_VERSION_URL);
 		}
 	#endregion
 

@@ -120,7 +120,7 @@ public class Util {
 
 	public static IEnumerator IsInternetWorking(Action<bool> action){
 
-		WWW www = new WWW (GlobalData.IS_PRODUCTION ? PROD_SERVER_IP : DEV_SERVER_IP);
+		WWW www = new WWW (GlobalData.ServerAddress (GlobalData.IS_PRODUCTION ? PROD_SERVER_IP : DEV_SERVER_IP));
 
 		yield return www;
 
