@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Jumps the move history to the index taken from GameSettings.MoveIndex when this object wakes.
+/// Jumps the move history to this move's text: it wakes while its move is recorded, so the moves
+/// shown then are GameSettings.MoveIndex plus this one.
 /// </summary>
 public class TopBarMoves : MonoBehaviour 
 {
@@ -20,7 +21,7 @@ public class TopBarMoves : MonoBehaviour
         uiButtons = FindObjectOfType<GameUIButtonFunctions>();
 		checkersBoard = FindObjectOfType<CheckersBoard>();
 		gameSettings = FindObjectOfType<GameSettings>();
-		goToIndex = gameSettings.MoveIndex;
+		goToIndex = gameSettings.MoveIndex + 1;
 	}
 	
 	/// <summary>

@@ -24,9 +24,9 @@ public static class TestGame
 
     /// <summary>
     /// A new device signed in to Facebook as the given player, at LogInScene once the app settings
-    /// are saved.
+    /// are saved; its PlayerPrefs are kept in memory, or in prefsFile when one is named.
     /// </summary>
-    public static void Start(string facebookId, string firstName)
+    public static void Start(string facebookId, string firstName, string prefsFile = null)
     {
         if (Server == null)
         {
@@ -35,7 +35,7 @@ public static class TestGame
             Server.Log = null;
             Scenes.Register();
         }
-        Engine.PrefsFile = null;
+        Engine.PrefsFile = prefsFile;
         FB.Account = new Dictionary<string, object>
         {
             { "id", facebookId }, { "first_name", firstName }, { "last_name", "Tester" }, { "email", firstName + "@example.com" }
@@ -56,16 +56,29 @@ public static class TestGame
     }
 
     /// <summary>
-    /// A new player signed in and on the menu; answers the player's usid.
+    /// A new player signed in and on the menu (on the device of prefsFile when one is named);
+    /// answers the player's usid.
     /// </summary>
-    public static string SignIn(string firstName)
+    public static string SignIn(string firstName, string prefsFile = null)
     {
-        Start(Guid.NewGuid().ToString("N"), firstName);
+        Start(Guid.NewGuid().ToString("N"), firstName, prefsFile);
         Run("call LogInScene.LogIn");
         Assert.True(Until(() => Scene == Constants.WELCOME_SCENE));
         Run("call WelcomeScene.GoToMenu");
         Assert.True(Until(() => Scene == Constants.MENU_SCENE));
         return Util.GetPreference(Constants.USER_ID);
+    }
+
+    /// <summary>
+    /// A player's record as the server keeps it, read with the game's own call.
+    /// </summary>
+    public static UserDetailResponse UserOnServer(string usid)
+    {
+        UserDetailResponse details = null;
+        ServerCommunication server = new ServerCommunication();
+        server.SetUserDetailsCallBack(response => details = response);
+        Await(server.GetUserDetails(usid));
+        return details;
     }
 
     public static string Scene => SceneManager.GetActiveScene().name;
