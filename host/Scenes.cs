@@ -94,9 +94,9 @@ public static class Scenes
         GameObject requests = Child(menu, "requestsPage", typeof(DisplayRequests));
         Set(menu, "friendsPage", friends);
         Set(menu, "requestsPage", requests, false);
-        Set(friends.GetComponent<DisplayFriends>(), "preFeb", Row("Friend Row", typeof(Text), "FriendsSince", "Challenge Button").transform);
+        Set(friends.GetComponent<DisplayFriends>(), "preFeb", Row("Friend Row", "FriendsSince", "Challenge Button").transform);
         Fill(friends.GetComponent<DisplayFriends>(), "noFriends");
-        Set(requests.GetComponent<DisplayRequests>(), "preFeb", Row("Request Row", typeof(Text), "RequestSince", "Accept Button", "Decline Button").transform);
+        Set(requests.GetComponent<DisplayRequests>(), "preFeb", Row("Request Row", "RequestSince", "Accept Button", "Decline Button").transform);
         Fill(requests.GetComponent<DisplayRequests>(), "noRequest");
         BuildProfile();
         Add<DalledorNotification>("DalledorNotification");
@@ -165,13 +165,13 @@ public static class Scenes
     /// <summary>
     /// A friend or request row: name, photo and flag, the date text and the row's buttons.
     /// </summary>
-    static GameObject Row(string name, Type dateType, string date, params string[] buttons)
+    static GameObject Row(string name, string date, params string[] buttons)
     {
         GameObject row = Engine.Prefab(new GameObject(name));
         Path(row, "Name&Elo", typeof(Text));
         Path(row, "Playermask/mask holder/image", typeof(Image), typeof(Button));
         Path(row, "flag", typeof(Image));
-        Path(row, date, dateType);
+        Path(row, date, typeof(Text));
         foreach (string button in buttons)
         {
             Path(row, button, typeof(Button));

@@ -209,11 +209,6 @@ public sealed class Opponent : IDisposable
     public void Send(string command) => process.StandardInput.WriteLine(command);
 
     /// <summary>
-    /// Runs this side's frames until the opponent has printed the text.
-    /// </summary>
-    public bool WaitFor(string text, double seconds = 20) => TestGame.Until(() => Output.Contains(text), seconds);
-
-    /// <summary>
     /// Signs in as a new player, goes to the menu and starts a search.
     /// </summary>
     public void SignInAndSearch()
