@@ -87,7 +87,7 @@ public class DalledorNotification : MonoBehaviour {
     private void OnMessageReceived(object sender, MessageReceivedEventArgs e)
     {
         Util.ShowLogs("Message Recieved : " + e.Message.From);
-        Util.ShowLogs("Message Title : " + e.Message.Notification.Title);
-        Util.ShowLogs("Message Body : " + e.Message.Notification.Body);
+        Util.ShowLogs("Message Title : " + e.Message.Notification?.Title);
+        Util.ShowLogs("Message Body : " + e.Message.Notification?.Body);
     }
 }

@@ -85,10 +85,13 @@ public class DisplayFriends : MonoBehaviour
         WWW www = new WWW(obj.photo);
         yield return www;
         // Pivot (0, 0) puts the sprite origin at its bottom-left corner.
-        Sprite userProfilePic = Sprite.Create(www.texture, new Rect(0.0f, 0.0f, www.texture.width, www.texture.height), new Vector2(0, 0));
+        Texture2D texture = www.texture;
+        Sprite userProfilePic = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), new Vector2(0, 0));
         www.Dispose();
         www = null;
-        callback(userProfilePic, obj, go);
+        // A row destroyed by a refresh while its photo downloaded is skipped.
+        if (go != null)
+            callback(userProfilePic, obj, go);
     }
 
     public void ShowFriendData()

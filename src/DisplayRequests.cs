@@ -136,10 +136,13 @@ public class DisplayRequests : MonoBehaviour
         WWW www = new WWW(obj.req_photo);
         yield return www;
         // A pivot of (0, 0) puts the sprite's origin at its bottom-left corner.
-        Sprite userProfilePic = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+        Texture2D texture = www.texture;
+        Sprite userProfilePic = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
         www.Dispose();
         www = null;
-        callback(userProfilePic, obj, go);
+        // A row destroyed by a refresh while its photo downloaded is skipped.
+        if (go != null)
+            callback(userProfilePic, obj, go);
     }
 
     void FetchRequestData()
@@ -233,11 +236,11 @@ public class DisplayRequests : MonoBehaviour
 
     void AcceptFriendRequestButtonTapped(RequestsContent val)
     {
-        // Remembered so the result callback knows which request to remove; a second tap before the
-        // reply overwrites it.
+        // Set again when the reply comes, so the result callback removes the request it answers
+        // even after a tap on another one.
         requestedContent = val;
         ServerCommunication serverCommunication = new ServerCommunication();
-        serverCommunication.SetAcceptFriendRequestCallBack(AcceptFriendRequestResult);
+        serverCommunication.SetAcceptFriendRequestCallBack(result => { requestedContent = val; AcceptFriendRequestResult(result); });
         StartCoroutine(serverCommunication.AcceptFriendRequestStatusUpdate(val.req_usid, usid));
     }
 
@@ -245,7 +248,7 @@ public class DisplayRequests : MonoBehaviour
     {
         requestedContent = val;
         ServerCommunication serverCommunication = new ServerCommunication();
-        serverCommunication.SetRejectFriendRequestCallBack(RejectFriendRequestResult);
+        serverCommunication.SetRejectFriendRequestCallBack(result => { requestedContent = val; RejectFriendRequestResult(result); });
         StartCoroutine(serverCommunication.DeleteFriendRequest(val.req_usid, usid));
     }
 }

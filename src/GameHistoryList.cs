@@ -62,7 +62,8 @@ public class GameHistoryList : MonoBehaviour
         // Loads the opponent's photo: white's photo when the user played black, otherwise black's.
         WWW www = new WWW(USID.Equals(obj.black_customer_usid) ? obj.wphoto : obj.bphoto);
         yield return www;
-        Sprite userProfilePic = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+        Texture2D texture = www.texture;
+        Sprite userProfilePic = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
         www.Dispose();
 
         www = null;
@@ -74,8 +75,8 @@ public class GameHistoryList : MonoBehaviour
         ItemView itemView = new ItemView(viewGameObject.transform);
 
         string country = "N.A";
-        // The result is "white-black", so result[0] is white's score; a black player whose
-        // opponent scored 1 sees WON.
+        // The result is "black-white", as GameSettings stores it, so result[0] is black's score; a
+        // black player who scored 1 sees WON.
         string[] result = pojoObject.result.Split('-');
         itemView.userImage.sprite = finalImage;
 

@@ -364,7 +364,8 @@ public class GameSettings : MonoBehaviour
 
             bottomPlayer = "black";
             bottomTimer.color = Color.black;
-            bottomPlayerPicture.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+            Texture2D texture = www.texture;
+            bottomPlayerPicture.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
             bottomPlayerName.text = GameStart.bFName + " (" + GameStart.bRating.ToString() + ")";
             
             bottomPieceImage.GetComponent<Image>().sprite = Resources.Load<Sprite>("Images/ingame_black_checker");
@@ -379,7 +380,8 @@ public class GameSettings : MonoBehaviour
 
             topPlayer = "white";
             topTimer.color = Color.white;
-            topPlayerPicture.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+            texture = www.texture;
+            topPlayerPicture.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
             topPlayerName.text = GameStart.wFName + " (" + GameStart.wRating.ToString() + ")";
 
             topPieceImage.GetComponent<Image>().sprite = Resources.Load<Sprite>("Images/ingame_white_checker");
@@ -399,7 +401,8 @@ public class GameSettings : MonoBehaviour
 
             bottomPlayer = "white";
             bottomTimer.color = Color.white;
-            bottomPlayerPicture.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+            Texture2D texture = www.texture;
+            bottomPlayerPicture.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
             bottomPlayerName.text = GameStart.wFName + " (" + GameStart.wRating.ToString() + ")";
 
             bottomPieceImage.GetComponent<Image>().sprite = Resources.Load<Sprite>("Images/ingame_white_checker");
@@ -414,7 +417,8 @@ public class GameSettings : MonoBehaviour
 
             topPlayer = "black";
             topTimer.color = Color.black;
-            topPlayerPicture.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+            texture = www.texture;
+            topPlayerPicture.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
             topPlayerName.text = GameStart.bFName + " (" + GameStart.bRating.ToString() + ")";
 
             topPieceImage.GetComponent<Image>().sprite = Resources.Load<Sprite>("Images/ingame_black_checker");
@@ -442,7 +446,8 @@ public class GameSettings : MonoBehaviour
         WWW www = new WWW(isBlack ? gameHistory.bphoto : gameHistory.wphoto);
         yield return www;
 
-        bottomPlayerPicture.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+        Texture2D texture = www.texture;
+        bottomPlayerPicture.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
         bottomPlayerName.text = isBlack ? gameHistory.bname + " (" + gameHistory.black_elo_post.ToString() + ")" : gameHistory.wname + " (" + gameHistory.white_elo_post.ToString() + ")";
         bottomPieceImage.SetActive(true);
         bottomPieceImage.GetComponent<Image>().sprite = Resources.Load<Sprite>("Images/" + (isBlack ? "ingame_black_checker" : "ingame_white_checker"));
@@ -457,7 +462,8 @@ public class GameSettings : MonoBehaviour
         www = new WWW(isBlack ? gameHistory.wphoto : gameHistory.bphoto);
         yield return www;
 
-        topPlayerPicture.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+        texture = www.texture;
+        topPlayerPicture.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
         topPlayerName.text = isBlack ? gameHistory.wname + " (" + gameHistory.white_elo_post.ToString() + ")" : gameHistory.bname + " (" + gameHistory.black_elo_post.ToString() + ")";
         topPieceImage.SetActive(true);
         topPieceImage.GetComponent<Image>().sprite = Resources.Load<Sprite>("Images/" + (isBlack ? "ingame_white_checker" : "ingame_black_checker"));
@@ -531,7 +537,7 @@ public class GameSettings : MonoBehaviour
 
         if (PlayerTurn == Turn.Black)
         {
-            if (bottomTimer.text == 0 + ":" + "00")
+            if ((Usid.Equals(GameStart.bUSID) ? bottomTimer : topTimer).text == 0 + ":" + "00")
             {
                 if (Usid.Equals(GameStart.bUSID))
                     GameOver(Turn.White, WinMethod.TimeUp);
@@ -541,7 +547,7 @@ public class GameSettings : MonoBehaviour
         }
         else
         {
-            if (bottomTimer.text == 0 + ":" + "00")
+            if ((Usid.Equals(GameStart.wUSID) ? bottomTimer : topTimer).text == 0 + ":" + "00")
             {
                 if (Usid.Equals(GameStart.wUSID))
                     GameOver(Turn.Black, WinMethod.TimeUp);

@@ -85,6 +85,7 @@ public class GameUIButtonFunctions : MonoBehaviour
     {
         optionsPanel.SetActive(false);
         abortWindow.SetActive(true);
+        optionsOpen = false;
         confirmResign = true;
     }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 
 public class JSONObject{
@@ -45,16 +46,16 @@ public class JSONObject{
 			if (value is int) {
 				jsonObjectBuilder.Append("\"" + key + "\":" + (int)value + ",");
 			} else if (value is float) {
-				jsonObjectBuilder.Append("\"" + key + "\":" + (float)value + ",");
+				jsonObjectBuilder.Append("\"" + key + "\":" + ((float)value).ToString(CultureInfo.InvariantCulture) + ",");
 			} else if (value is double) {
-				jsonObjectBuilder.Append("\"" + key + "\":" + (double)value + ",");
+				jsonObjectBuilder.Append("\"" + key + "\":" + ((double)value).ToString(CultureInfo.InvariantCulture) + ",");
 			} else if (value is string) {
 				string val = (string)value;
 				
 				if(val.StartsWith("[") || val.StartsWith("{"))
 					jsonObjectBuilder.Append("\"" + key + "\":" + val + ",");
 				else
-					jsonObjectBuilder.Append("\"" + key + "\":\"" + val + "\",");
+					jsonObjectBuilder.Append("\"" + key + "\":\"" + val.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n").Replace("\r", "\\r") + "\",");
 				
 			} else if (value is bool) {
 				jsonObjectBuilder.Append("\"" + key + "\":" + ((bool)value ? "true" : "false") + ",");
@@ -78,7 +79,7 @@ public class JSONObject{
 			string currentJO = jo.ToJsonObjectString ();
 			
 			if (!currentJO.Equals (JSONObject.EMPTY_JSON_OBJECT)) {
-				jsonArrayBuilder.Append (loopCounter == jsonFactoryLength ? currentJO : currentJO + ",");
+				jsonArrayBuilder.Append (jsonArrayBuilder.Length == 0 ? currentJO : "," + currentJO);
 			}
 		}
 		string partialJson = jsonArrayBuilder.ToString ();

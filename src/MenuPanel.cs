@@ -99,7 +99,8 @@ public class MenuPanel : MonoBehaviour
         // Spaces are stripped to match flag resource names; "N.A" means no country and falls back
         // to the Earth flag.
         string country = userDetails.country.Replace(" ", string.Empty);
-        playerProfilePicture.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+        Texture2D texture = www.texture;
+        playerProfilePicture.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
         playerName.text = userDetails.customer_first_name+" "+userDetails.customer_last_name;
         playerEloRating.text = userDetails.rating.ToString();
         playerCountryFlag.sprite = Resources.Load<Sprite>("Country Flags/flag-of-" + (!country.Equals("N.A")?country:"Earth"));

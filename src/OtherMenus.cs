@@ -130,11 +130,10 @@ public class OtherMenus : MonoBehaviour
             
                     dotIndex++;
 
-                    // With two pages, reaching page 1 shows the back button but never hides
-                    // forward, because the first branch wins.
+                    // With two pages, reaching page 1 both shows back and hides forward.
                     if (dotIndex == 1)
                         backButton.SetActive(true);
-                    else if (dotIndex == (rules.Length - 1))
+                    if (dotIndex == (rules.Length - 1))
                         forwardButton.SetActive(false);
                 }
             }
@@ -167,7 +166,7 @@ public class OtherMenus : MonoBehaviour
 
                     if (dotIndex == 0)
                         backButton.SetActive(false);
-                    else if (dotIndex == (rules.Length - 2))
+                    if (dotIndex == (rules.Length - 2))
                         forwardButton.SetActive(true);
                 }
             }

@@ -113,12 +113,14 @@ public class SearchForPlayer : MonoBehaviour
 
             if (isNetworkDisconnected && !isOppFound)
             {
-                // A Thread can be started only once, so a second drop after the first reconnect is
-                // not retried here.
+                // A Thread can be started only once, so a later drop starts a new one.
                 if (retryThread != null)
                 {
                     if (!retryThread.IsAlive)
+                    {
+                        retryThread = new Thread(RetryRegisterOnInternetDisconnect);
                         retryThread.Start();
+                    }
                 }
                     
                 isTimerStop = false;
@@ -220,7 +222,8 @@ public class SearchForPlayer : MonoBehaviour
         WWW www = new WWW(userDetails.profile_picture_url);
         yield return www;
         string country = userDetails.country.Replace(" ", string.Empty);
-        playerProfilePicture.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+        Texture2D texture = www.texture;
+        playerProfilePicture.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
         playerName.text = userDetails.customer_first_name;
         playerEloText.SetActive(true);
         playerElo.text = userDetails.rating.ToString();
@@ -247,7 +250,8 @@ public class SearchForPlayer : MonoBehaviour
             WWW www = new WWW(gameStart.wProfPic);
             yield return www;
             string country = gameStart.wCountry.Replace(" ", string.Empty);
-            oppPlayerProfilePicture.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+            Texture2D texture = www.texture;
+            oppPlayerProfilePicture.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
             oppPlayerName.text = gameStart.wFName;
             oppEloText.SetActive(true);
             oppPlayerElo.text = gameStart.wRating.ToString();
@@ -262,7 +266,8 @@ public class SearchForPlayer : MonoBehaviour
             WWW www = new WWW(gameStart.bProfPic);
             yield return www;
             string country = gameStart.bCountry.Replace(" ", string.Empty);
-            oppPlayerProfilePicture.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+            Texture2D texture = www.texture;
+            oppPlayerProfilePicture.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
             oppPlayerName.text = gameStart.bFName;
             oppEloText.SetActive(true);
             oppPlayerElo.text = gameStart.bRating.ToString();
@@ -377,6 +382,7 @@ public class SearchForPlayer : MonoBehaviour
                 // 3 searches.
                 retryCount = (int) searchTimer / 9;
                 Debug.LogError("Retry Count : " + retryCount);
+                retry = new Thread(RetryRegister);
                 retry.Start();
             }
         }

@@ -177,10 +177,13 @@ public class ServerCommunication {
 			data = getRequest.text.ToString ();
 			Util.ShowLogs ("User Details DATA : " + data);
 
-			if (usdCallBack != null) {
-				usdCallBack (JsonUtility.FromJson<UserDetailResponse> (data));
-			} else {
-				Util.SaveUserDetails (JsonUtility.FromJson<UserDetailResponse> (data));
+			// A failed request (network or server error) leaves the saved details as they are.
+			if (getRequest.error == null) {
+				if (usdCallBack != null) {
+					usdCallBack (JsonUtility.FromJson<UserDetailResponse> (data));
+				} else {
+					Util.SaveUserDetails (JsonUtility.FromJson<UserDetailResponse> (data));
+				}
 			}
 			
 			getRequest.Dispose ();
@@ -208,9 +211,9 @@ public class ServerCommunication {
 
 		public IEnumerator GetLeaderBoardData(string usid){
 
-			Util.ShowLogs ("Leaderboard Url : " + LEADERBOARD_URL + "/" + usid);
+			Util.ShowLogs ("Leaderboard Url : " + LEADERBOARD_URL + usid);
 
-			WWW getRequest = new WWW (LEADERBOARD_URL + "/" + usid);
+			WWW getRequest = new WWW (LEADERBOARD_URL + usid);
 			yield return getRequest;
 
 			#pragma warning disable CS0219 // The variable 'data' is assigned but its value is never used
@@ -443,12 +446,12 @@ public class ServerCommunication {
 					Util.SavePreference (Constants.USER_LOGGED_IN, "true");
 					LoadNextScene (false);
 				} else if (sceneName.Equals (Constants.GAME_SCENE)) {
-					if (Util.GetPreference (Constants.USER_ID).Equals (response.usid)) {
+					if (postRequest.error == null && Util.GetPreference (Constants.USER_ID).Equals (response.usid)) {
 						Util.ShowLogs ("Saving User Details Update Reponse into shared preference : " + response.ToJsonString ());
 						Util.SaveUserDetails (response);
 					}
 				}
-			} else {
+			} else if (postRequest.error == null) {
 				Util.SaveUserDetails (response);
 			}
 

@@ -34,8 +34,8 @@ public class SocketMessage
     /// <returns>The socket message.</returns>
     public byte[] GetSocketMessage()
     {
-        // Characters outside ASCII become '?'. The bytes go out as a binary frame.
-        return System.Text.Encoding.ASCII.GetBytes(ToJsonString());
+        // The JSON goes out as UTF-8 in a binary frame.
+        return System.Text.Encoding.UTF8.GetBytes(ToJsonString());
     }
 
     public string ToJsonString()

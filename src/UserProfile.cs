@@ -190,22 +190,24 @@ public class UserProfile : MonoBehaviour {
         WWW url = new WWW(imageUrl);
         yield return url;
 
-        Sprite userProfilePic = Sprite.Create(url.texture, new Rect(0, 0, url.texture.width, url.texture.height), new Vector2());
+        Texture2D texture = url.texture;
+        Sprite userProfilePic = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2());
 
         url.Dispose();
         url = null;
 
         // The row is added to views only here, so a failed or slow download delays that row's
-        // details.
-        callback(userProfilePic, historyObject, instance);
+        // details; a row destroyed meanwhile (the list cleared or reloaded) is skipped.
+        if (instance != null)
+            callback(userProfilePic, historyObject, instance);
     }
 
     private ItemView InitializeItemView(GameObject viewGameObject, History pojoObject, Sprite finalImage)
     {
         ItemView view = new ItemView(viewGameObject.transform);
         string country = "N.A";
-        // Result is read as "white-black" scores split on '-', for example "1-0" gives results[0]
-        // "1" and results[1] "0"; the viewed player's win flag is the opposite side's index.
+        // Result is read as "black-white" scores split on '-', for example "1-0" gives results[0]
+        // "1" and results[1] "0"; the viewed player's win flag is their own side's index.
         string[] results = pojoObject.result.Split('-');
 
         view.userImage.sprite = finalImage;
@@ -254,7 +256,8 @@ public class UserProfile : MonoBehaviour {
         string month = createTime.Split('-')[1];
         string year = createTime.Split('-')[0];
 
-        playerProfilePicture.sprite = Sprite.Create(url.texture, new Rect(0, 0, url.texture.width, url.texture.height), new Vector2());
+        Texture2D texture = url.texture;
+        playerProfilePicture.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2());
         playerName.text = content.customer_first_name;
         playerCreatedDate.text = " " + Constants.MONTHS[int.Parse(month) - 1] + " " + year;
         playerEloRating.text = content.rating.ToString();

@@ -125,6 +125,7 @@ public class Util {
 		yield return www;
 
 		action (www.error == null);
+		www.Dispose ();
 	}
 
 	public static bool IsEven(int n){
@@ -146,6 +147,7 @@ public class Util {
 		for(int i = 0; i < nApps; i++){
 			AndroidJavaObject joApp = joApps.Call<AndroidJavaObject>("get", i);
 			string allPackages = joApp.Get<string>("packageName");
+			joApp.Dispose ();
 			if (allPackages.CompareTo(package) == 0){
 				return true;
 			}

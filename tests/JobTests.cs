@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -120,41 +121,51 @@ public class JobTests
         string ann = SignIn("Ann");
         Run("call MainPanel.PlayGame");
         Assert.True(Until(() => Scene == Constants.SEARCHING_SCENE));
-        using (Opponent bob = new Opponent("Bob"))
+        // A name outside ASCII, and a device whose numbers take a decimal comma.
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
         {
-            bob.SignInAndSearch();
-            Assert.True(Until(() => Active("SearchForPlayer/oppPlayerName") && TextOf("SearchForPlayer/oppPlayerName") == "Bob", 20));
-            Assert.True(Until(() => Scene == Constants.GAME_SCENE));
-            Assert.True(Until(() => TextOf("GameSettings/topPlayerName") == "Bob (1200)"));
-            Assert.True(bob.Poll("scene GameScene"));
+            using (Opponent bob = new Opponent("Björn"))
+            {
+                bob.SignInAndSearch();
+                Assert.True(Until(() => Active("SearchForPlayer/oppPlayerName") && TextOf("SearchForPlayer/oppPlayerName") == "Björn", 20));
+                Assert.True(Until(() => Scene == Constants.GAME_SCENE));
+                Assert.True(Until(() => TextOf("GameSettings/topPlayerName") == "Björn (1200)"));
+                Assert.True(bob.Poll("scene GameScene"));
 
-            Run("move 1 3 3 3");
-            CheckersBoard board = UnityEngine.Object.FindObjectOfType<CheckersBoard>();
-            Assert.True(Until(() => board.Pieces[3, 3] != null && board.Pieces[2, 3] == null && board.Pieces[1, 3] == null));
-            Assert.Equal(Piece.PieceColors.Black, board.Pieces[3, 3].pieceColor);
-            Assert.True(bob.Poll("3 W . . B . B W B"));
+                Run("move 1 3 3 3");
+                CheckersBoard board = UnityEngine.Object.FindObjectOfType<CheckersBoard>();
+                Assert.True(Until(() => board.Pieces[3, 3] != null && board.Pieces[2, 3] == null && board.Pieces[1, 3] == null));
+                Assert.Equal(Piece.PieceColors.Black, board.Pieces[3, 3].pieceColor);
+                Assert.True(bob.Poll("3 W . . B . B W B"));
 
-            Run("call GameUIButtonFunctions.OptionsButton");
-            Run("call GameUIButtonFunctions.AbortResignOption");
-            Run("call GameUIButtonFunctions.ConfirmAbort");
-            Assert.True(Until(() => Active("GameSettings/gameOverPopUp")));
-            Assert.Equal("White Wins", TextOf("GameSettings/winColor"));
-            Assert.Equal("Bob wins by Resignation", TextOf("GameSettings/winText"));
-            Assert.Equal(" (-10)", TextOf("GameSettings/reducedRating"));
-            Assert.True(bob.Poll("GameSettings/winColor \"White Wins\""));
+                Run("call GameUIButtonFunctions.OptionsButton");
+                Run("call GameUIButtonFunctions.AbortResignOption");
+                Run("call GameUIButtonFunctions.ConfirmAbort");
+                Assert.True(Until(() => Active("GameSettings/gameOverPopUp")));
+                Assert.Equal("White Wins", TextOf("GameSettings/winColor"));
+                Assert.Equal("Björn wins by Resignation", TextOf("GameSettings/winText"));
+                Assert.Equal(" (-10)", TextOf("GameSettings/reducedRating"));
+                Assert.True(bob.Poll("GameSettings/winColor \"White Wins\""));
 
-            string bobUsid = UnityEngine.Object.FindObjectOfType<GameSettings>().GameStart.wUSID;
-            Assert.True(Until(() => UserOnServer(ann).rating == 1190 && UserOnServer(bobUsid).rating == 1210));
-            Assert.Equal(1, UserOnServer(ann).total_games_lost_as_black);
-            History stored = null;
-            ServerCommunication server = new ServerCommunication();
-            server.SetGameHistoryCallBack(history => stored = history?.adoopemessage.Single());
-            Await(server.GetGameHistoryData(ann));
-            Assert.NotNull(stored);
-            Assert.Equal(new[] { bobUsid, "0-1", "Resignation", "1:3:3:3" }, new[] { stored.white_customer_usid, stored.result, stored.win_method, stored.moves });
+                string bobUsid = UnityEngine.Object.FindObjectOfType<GameSettings>().GameStart.wUSID;
+                Assert.True(Until(() => UserOnServer(ann).rating == 1190 && UserOnServer(bobUsid).rating == 1210));
+                Assert.Equal(1, UserOnServer(ann).total_games_lost_as_black);
+                History stored = null;
+                ServerCommunication server = new ServerCommunication();
+                server.SetGameHistoryCallBack(history => stored = history?.adoopemessage.Single());
+                Await(server.GetGameHistoryData(ann));
+                Assert.NotNull(stored);
+                Assert.Equal(new[] { bobUsid, "0-1", "Resignation", "1:3:3:3" }, new[] { stored.white_customer_usid, stored.result, stored.win_method, stored.moves });
 
-            Run("call GameUIButtonFunctions.TopMenuButton");
-            Assert.True(Until(() => Scene == Constants.MENU_SCENE && TextOf("MenuPanel/playerEloRating") == "1190"));
+                Run("call GameUIButtonFunctions.TopMenuButton");
+                Assert.True(Until(() => Scene == Constants.MENU_SCENE && TextOf("MenuPanel/playerEloRating") == "1190"));
+            }
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
         }
     }
 
@@ -180,6 +191,13 @@ public class JobTests
         const string friend = "FriendsRequestsMenu/friendsPage/content/Friend Row(Clone)";
         Assert.True(Until(() => Active(friend) && TextOf(friend + "/Name&Elo") == "Bob"));
         Assert.Equal("Friend since: " + Constants.MONTHS[DateTime.Now.Month - 1] + " " + DateTime.Now.Year, TextOf(friend + "/FriendsSince"));
+
+        Run("tap " + friend + "/Playermask/mask holder/image");
+        UserProfile profile = UnityEngine.Object.FindObjectOfType<UserProfile>();
+        Assert.True(Until(() => profile.IsProfileOpen));
+        Run("key Escape");
+        Assert.True(Until(() => !profile.IsProfileOpen));
+        Assert.Equal(Constants.FRIEND_REQUEST_SCENE, Scene);
     }
 
     [Fact]

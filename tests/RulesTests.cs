@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using WebSocketSharp;
@@ -197,6 +198,18 @@ public class RulesTests : IDisposable
         Assert.True(Until(() => Active("GameSettings/gameOverPopUp")));
     }
 
+    [Fact]
+    public void AMinimizedOpponentWhoseClockRunsOutOnTheirTurnLosesOnTime()
+    {
+        LiveGame(true);
+        Move(1, 3, 3, 3);
+        SocketFactory.GetSocket().OnMessageHandler(null, Message("{\"e\":\"gbackg\",\"m\":\"" + other + "\"}"));
+        settings.WhiteTime = 2;
+        Assert.True(Until(() => settings.IsGameOver, 5));
+        Assert.Equal("Black Wins", TextOf("GameSettings/winColor"));
+        Assert.Equal("Ann wins by Time Out", TextOf("GameSettings/winText"));
+    }
+
     [Theory]
     [InlineData(true, 0, "Game Aborted", "Ann aborted the game")]
     [InlineData(false, 0, "Game Aborted", "Ann aborted the game")]
@@ -251,11 +264,12 @@ public class RulesTests : IDisposable
         inner.AddBoolean("ok", false);
         JSONObject outer = new JSONObject();
         outer.AddString("usid", "a b");
+        outer.AddString("name", "say \"hi\" \\ bye\n");
         outer.AddJsonObject("move", inner);
         outer.AddString("list", "[1,2]");
         outer.AddString("map", "{\"k\":\"v\"}");
         outer.AddJsonObject("none", new JSONObject());
-        Assert.Equal("{\"usid\":\"a b\",\"move\":{\"x1\":1,\"ok\":false},\"list\":[1,2],\"map\":{\"k\":\"v\"},\"none\":{}}", outer.ToJsonObjectString());
+        Assert.Equal("{\"usid\":\"a b\",\"name\":\"say \\\"hi\\\" \\\\ bye\\n\",\"move\":{\"x1\":1,\"ok\":false},\"list\":[1,2],\"map\":{\"k\":\"v\"},\"none\":{}}", outer.ToJsonObjectString());
         Assert.Equal("{}", new JSONObject().ToJsonObjectString());
     }
 
@@ -329,6 +343,51 @@ public class RulesTests : IDisposable
         Set(search, "searchTimer", left);
         SocketFactory.GetSocket().OnMessageHandler(null, Message("{\"e\":\"error\",\"m\":\"HC1001\"}"));
         Assert.Equal(retries, Get<int>(search, "retryCount"));
+    }
+
+    [Fact]
+    public void AnErrorHC1001AfterTheRetriesEndedRetriesAgain()
+    {
+        SearchForPlayer search = Search();
+        Set(search, "searchTimer", 8.5f);
+        SocketFactory.GetSocket().OnMessageHandler(null, Message("{\"e\":\"error\",\"m\":\"HC1001\"}"));
+        Assert.True(Until(() => !Get<Thread>(search, "retry").IsAlive));
+        Set(search, "searchTimer", 30.5f);
+        SocketFactory.GetSocket().OnMessageHandler(null, Message("{\"e\":\"error\",\"m\":\"HC1001\"}"));
+        Assert.Equal(3, Get<int>(search, "retryCount"));
+        Assert.True(Get<Thread>(search, "retry").IsAlive);
+    }
+
+    [Fact]
+    public void ASecondNetworkDropDuringASearchPausesTheCountdownOnlyWhileOffline()
+    {
+        SearchForPlayer search = Search();
+        for (int drop = 0; drop < 2; drop++)
+        {
+            Engine.NetworkOn = false;
+            Assert.True(Until(() => Active("SearchForPlayer/internetPopup")));
+            Engine.NetworkOn = true;
+            Assert.True(Until(() => !Active("SearchForPlayer/internetPopup") && !Get<Thread>(search, "retryThread").IsAlive));
+        }
+        Set(search, "searchTimer", 1f);
+        Assert.True(Until(() => Active("SearchForPlayer/serachFailedPopup"), 5));
+    }
+
+    [Fact]
+    public void AFailedFetchOfTheOwnDetailsAfterAGameKeepsTheSavedOnes()
+    {
+        string me = SignIn("Ann");
+        string saved = Util.GetPreference(Constants.USER_DETAIL_OBJECT);
+        Util.SavePreference(Constants.IS_MENU_TAPPED, "true");
+        Engine.NetworkOn = false;
+        string log = Output(() =>
+        {
+            SceneManager.LoadScene(Constants.MENU_SCENE);
+            Until(() => false, 1);
+        });
+        Assert.DoesNotContain("MenuPanel.UserDetailsCallBack", log);
+        Assert.Equal(saved, Util.GetPreference(Constants.USER_DETAIL_OBJECT));
+        Assert.Equal(me, Util.GetPreference(Constants.USER_ID));
     }
 
     [Theory]

@@ -34,7 +34,7 @@ namespace GameServerStandIn
 
         protected override void OnMessage(MessageEventArgs e)
         {
-            // The client sends binary frames of ASCII JSON.
+            // The client sends binary frames of UTF-8 JSON.
             Server.Lobby.Received(this, e.IsBinary ? Encoding.UTF8.GetString(e.RawData) : e.Data);
         }
 

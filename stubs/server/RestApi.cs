@@ -77,7 +77,7 @@ namespace GameServerStandIn
             {
                 string body = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
                 server.Report("REST " + request.HttpMethod + " " + request.Url.PathAndQuery + " " + GameServer.Short(body));
-                // Empty segments are dropped, so the client's "leaderboard//usid" matches too.
+                // Empty segments are dropped.
                 string[] path = request.Url.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries)
                     .Select(Uri.UnescapeDataString).ToArray();
                 lock (server.Gate)
