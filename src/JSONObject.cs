@@ -72,10 +72,7 @@ public class JSONObject{
 
 	public string ToJsonArrayString(JSONObject[] jsonFactory){
 		jsonArrayBuilder.Length = 0;
-		int jsonFactoryLength = jsonFactory.Length;
-		int loopCounter = 0;
 		foreach (JSONObject jo in jsonFactory) {
-			loopCounter++;
 			string currentJO = jo.ToJsonObjectString ();
 			
 			if (!currentJO.Equals (JSONObject.EMPTY_JSON_OBJECT)) {
