@@ -510,7 +510,7 @@ public class CheckersBoard : MonoBehaviour
             data.AddFloat("ti", gameSettings.PlayerTurn == GameSettings.Turn.Black ? gameSettings.BlackTime : gameSettings.WhiteTime);
             data.AddString("tu", gameSettings.PlayerTurn == GameSettings.Turn.Black ? GameSettings.Turn.Black.ToString() : GameSettings.Turn.White.ToString());
 
-            SocketUtils.SendMessage("move", data.ToJsonObjectString());
+            SocketUtils.SendMessage(DalledorSocket.GAME_MOVE_EVENT, data.ToJsonObjectString());
         }
     }
 

@@ -184,9 +184,9 @@ public class DisplayRequests : MonoBehaviour
 
     void AcceptFriendRequestResult(int result)
     {
-        // Only a result of 1 (FRIEND_REQUEST_ACCEPTED) moves the request into the friends list;
-        // any other value leaves both lists unchanged.
-        if (result == 1)
+        // Only FRIEND_REQUEST_ACCEPTED moves the request into the friends list; any other value
+        // leaves both lists unchanged.
+        if (result == FriendsRequestsMenu.FRIEND_REQUEST_ACCEPTED)
         {
             FriendsContent obj = new FriendsContent();
             obj.name = requestedContent.req_name;
@@ -207,8 +207,7 @@ public class DisplayRequests : MonoBehaviour
 
     void RejectFriendRequestResult(int result)
     {
-        // 2 matches FRIEND_REQUEST_REJECTED.
-        if (result == 2)
+        if (result == FriendsRequestsMenu.FRIEND_REQUEST_REJECTED)
         {
             requestList.Remove(requestedContent);
             ShowUserRequestData();

@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 public class FriendsRequestsMenu : MonoBehaviour
 {
     /// <summary>
-    /// Friend request status codes; DisplayRequests checks for 1 on accept and 2 on reject.
+    /// Friend request status codes, as the server's replies map onto them.
     /// </summary>
     public const int NOT_FRIEND = 100;
     public const int FRIEND_REQUEST_PENDING = 0;

@@ -197,7 +197,7 @@ public class GameSettings : MonoBehaviour
     private void OnApplicationFocus(bool hasFocus)
     {
         if (IsSearchScene && !IsGameOver)
-            SocketUtils.SendMessage((!hasFocus) ? "gback" : "gfore", Usid);
+            SocketUtils.SendMessage((!hasFocus) ? DalledorSocket.GAME_BACKGROUND_SEND_EVENT : DalledorSocket.GAME_FOREGROUND_SEND_EVENT, Usid);
     }
 
     // Send Reconnect order to the server in separate thread.
@@ -218,7 +218,7 @@ public class GameSettings : MonoBehaviour
                     JSONObject jso = new JSONObject();
                     jso.AddString("rid", GameStart.rid);
                     jso.AddString("usid", Usid);
-                    SocketUtils.SendMessage("reconnect", jso.ToJsonObjectString());
+                    SocketUtils.SendMessage(DalledorSocket.GAME_RECONNECT_SEND_EVENT, jso.ToJsonObjectString());
                     Debug.Log("Sending Reconnect Message : " + jso.ToJsonObjectString());
                     isReconnectEventSent = true;
                 }
@@ -265,7 +265,7 @@ public class GameSettings : MonoBehaviour
             if (!IsSockectDisconnect)
             {
                 Debug.Log("Sending Dummy Message to Server...");
-                SocketUtils.SendMessage("dummy", "nothing");
+                SocketUtils.SendMessage(DalledorSocket.GAME_DUMMY_EVENT, "nothing");
             }
             else
                 Debug.Log("Failed to Send Dummy Message to Server B'Coz socket Not Connected...");
@@ -537,7 +537,7 @@ public class GameSettings : MonoBehaviour
 
         if (PlayerTurn == Turn.Black)
         {
-            if ((Usid.Equals(GameStart.bUSID) ? bottomTimer : topTimer).text == 0 + ":" + "00")
+            if ((Usid.Equals(GameStart.bUSID) ? bottomTimer : topTimer).text == "0:00")
             {
                 if (Usid.Equals(GameStart.bUSID))
                     GameOver(Turn.White, WinMethod.TimeUp);
@@ -547,7 +547,7 @@ public class GameSettings : MonoBehaviour
         }
         else
         {
-            if ((Usid.Equals(GameStart.wUSID) ? bottomTimer : topTimer).text == 0 + ":" + "00")
+            if ((Usid.Equals(GameStart.wUSID) ? bottomTimer : topTimer).text == "0:00")
             {
                 if (Usid.Equals(GameStart.wUSID))
                     GameOver(Turn.Black, WinMethod.TimeUp);
@@ -858,7 +858,7 @@ public class GameSettings : MonoBehaviour
         {
             isBlackTimerPaused = true;
             isWhiteTimerPaused = false;
-            BlackTime += 0 + 2f;
+            BlackTime += 2f;
             UpdateBlackTimer();
             PlayerTurn = Turn.White;
             bool isWhite = Usid.Equals(GameStart.bUSID);
@@ -869,7 +869,7 @@ public class GameSettings : MonoBehaviour
         {
             isBlackTimerPaused = false;
             isWhiteTimerPaused = true;
-            WhiteTime += 0 + 2f;
+            WhiteTime += 2f;
             UpdateWhiteTimer();
             PlayerTurn = Turn.Black;
             bool isBlack = Usid.Equals(GameStart.wUSID);
@@ -935,7 +935,7 @@ public class GameSettings : MonoBehaviour
             if (method == WinMethod.Abort)
             {
                 winColor.text = "Game Aborted";
-                winText.text = ((int)winner == 0 ? GameStart.bFName : GameStart.wFName) + (" aborted the game");
+                winText.text = (winner == Turn.Black ? GameStart.bFName : GameStart.wFName) + (" aborted the game");
 
                 if(gameOverEvent == null)
                 {
@@ -947,7 +947,7 @@ public class GameSettings : MonoBehaviour
                     string usid = string.Empty;
                     if (isAppMinimized)
                     {
-                        if ((int)winner == 0)
+                        if (winner == Turn.Black)
                         {
                             if (minimizeUsid.Equals(GameStart.wUSID))
                                 usid = GameStart.bUSID;
@@ -968,7 +968,7 @@ public class GameSettings : MonoBehaviour
                     jso.AddString("usid", usid);
                     jso.AddDouble("rating", 0);
                     jso.AddDouble("calcRating", 0);
-                    SocketUtils.SendMessage("goverinit", jso.ToJsonObjectString());
+                    SocketUtils.SendMessage(DalledorSocket.GAME_OVER_SEND_EVENT, jso.ToJsonObjectString());
                 }
                 else
                 {
@@ -976,7 +976,7 @@ public class GameSettings : MonoBehaviour
                     JSONObject jso = new JSONObject();
                     jso.AddString("usid", Usid);
                     jso.AddString("rid", GameStart.rid);
-                    SocketUtils.SendMessage("gover", jso.ToJsonObjectString());
+                    SocketUtils.SendMessage(DalledorSocket.GAME_OVER_FINAL_EVENT, jso.ToJsonObjectString());
                 }
             }
             else
@@ -1010,7 +1010,7 @@ public class GameSettings : MonoBehaviour
                     gameOver.game_end_timestamp = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                     gameOver.win_method = method.ToString();
                     // Black win
-                    if (winner.ToString().Equals(Turn.Black.ToString()))
+                    if (winner == Turn.Black)
                     {
                         gameOver.result = "1-0";
 
@@ -1021,7 +1021,7 @@ public class GameSettings : MonoBehaviour
                         GameStart.bRating = gameOver.black_elo_post;
                         gameOver.white_elo_post = GameStart.wRating + whiteReducedRating;
                         GameStart.wRating = gameOver.white_elo_post;
-                        winText.text = GameStart.bFName + " wins" + ((int)method == 0 ? string.Empty : " by " + winMethod[(int)method]);
+                        winText.text = GameStart.bFName + " wins" + (method == WinMethod.NoMoreMoves ? string.Empty : " by " + winMethod[(int)method]);
 
                         // Update user details data
                         JSONObject jsoBlack = new JSONObject();
@@ -1050,7 +1050,7 @@ public class GameSettings : MonoBehaviour
                         GameStart.bRating = gameOver.black_elo_post;
                         gameOver.white_elo_post = GameStart.wRating + whiteReducedRating;
                         GameStart.wRating = gameOver.white_elo_post;
-                        winText.text = GameStart.wFName + " wins" + ((int)method == 0 ? string.Empty : " by " + winMethod[(int)method]);
+                        winText.text = GameStart.wFName + " wins" + (method == WinMethod.NoMoreMoves ? string.Empty : " by " + winMethod[(int)method]);
 
                         // Update user details
                         JSONObject jsoBlack = new JSONObject();
@@ -1083,7 +1083,7 @@ public class GameSettings : MonoBehaviour
                         jso.AddString("usid", Usid);
                         jso.AddDouble("rating", gameOver.white_elo_post);
                         jso.AddDouble("calcRating", whiteReducedRating);
-                        SocketUtils.SendMessage("goverinit", jso.ToJsonObjectString());
+                        SocketUtils.SendMessage(DalledorSocket.GAME_OVER_SEND_EVENT, jso.ToJsonObjectString());
                     }
                     else if (Usid.Equals(GameStart.wUSID))
                     {
@@ -1098,7 +1098,7 @@ public class GameSettings : MonoBehaviour
                         jso.AddString("usid", Usid);
                         jso.AddDouble("rating", gameOver.black_elo_post);
                         jso.AddDouble("calcRating", blackReducedRating);
-                        SocketUtils.SendMessage("goverinit", jso.ToJsonObjectString());
+                        SocketUtils.SendMessage(DalledorSocket.GAME_OVER_SEND_EVENT, jso.ToJsonObjectString());
                     }
 
                     sc = null;
@@ -1107,7 +1107,7 @@ public class GameSettings : MonoBehaviour
                 {
                     // Set the GameOver Popup text
                     winColor.text = winner.ToString() + " Wins";
-                    winText.text = ((int)winner == 0 ? GameStart.bFName : GameStart.wFName) + " wins" + ((int)method == 0 ? string.Empty : " by " + winMethod[(int)method]);
+                    winText.text = (winner == Turn.Black ? GameStart.bFName : GameStart.wFName) + " wins" + (method == WinMethod.NoMoreMoves ? string.Empty : " by " + winMethod[(int)method]);
                     latestRating.text = gameOverEvent.rating.ToString();
                     reducedRating.color = gameOverEvent.calcRating > 0 ? Color.green : Color.red;
                     reducedRating.text = " (" + (gameOverEvent.calcRating > 0 ? "+" : string.Empty) + gameOverEvent.calcRating + ")";
@@ -1115,12 +1115,12 @@ public class GameSettings : MonoBehaviour
                     // Send gover after receiving gover init to notify the server that its done
                     JSONObject jso = new JSONObject();
                     jso.AddString("usid", Usid);
-                    SocketUtils.SendMessage("gover", jso.ToJsonObjectString());
+                    SocketUtils.SendMessage(DalledorSocket.GAME_OVER_FINAL_EVENT, jso.ToJsonObjectString());
                     
                     JSONObject socketMsg = new JSONObject();
                     socketMsg.AddString("usid", Usid);
                     socketMsg.AddString("rid", GameStart.rid);
-                    SocketUtils.SendMessage("gover", socketMsg.ToJsonObjectString());
+                    SocketUtils.SendMessage(DalledorSocket.GAME_OVER_FINAL_EVENT, socketMsg.ToJsonObjectString());
                 }
 
             }
@@ -1129,7 +1129,7 @@ public class GameSettings : MonoBehaviour
         else
         {
             winColor.text = winner.ToString() + " Wins";
-            winText.text = ((int)winner == 0 ? gameHistory.bname : gameHistory.wname) + " wins" + ((int)method == 0 ? string.Empty : " by " + winMethod[(int)method]);
+            winText.text = (winner == Turn.Black ? gameHistory.bname : gameHistory.wname) + " wins" + (method == WinMethod.NoMoreMoves ? string.Empty : " by " + winMethod[(int)method]);
             latestRating.text = Usid.Equals(gameHistory.black_customer_usid) ? gameHistory.black_elo_post.ToString() : gameHistory.white_elo_post.ToString();
         }
         

@@ -202,7 +202,7 @@ public class SearchForPlayer : MonoBehaviour
         Register userDetails = new Register();
         userDetails.version = Application.version;
         Util.ShowLogs("Register Event Data : " + userDetails.ToJsonString());
-        SocketUtils.SendMessage("register", userDetails.ToJsonString());
+        SocketUtils.SendMessage(DalledorSocket.GAME_REGISTER_EVENT, userDetails.ToJsonString());
         
         SendSearchEvent();
     }
@@ -214,7 +214,7 @@ public class SearchForPlayer : MonoBehaviour
         jsonObj.AddString("timeType", "03:02");
         jsonObj.AddString("usid", response.usid);
         Util.ShowLogs("Search Event Data : " + jsonObj.ToJsonObjectString());
-        SocketUtils.SendMessage("search", jsonObj.ToJsonObjectString());
+        SocketUtils.SendMessage(DalledorSocket.GAME_SEARCH_EVENT, jsonObj.ToJsonObjectString());
     }
 
     private IEnumerator DisplayUserDetails(UserDetailResponse userDetails)

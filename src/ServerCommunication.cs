@@ -328,7 +328,7 @@ public class ServerCommunication {
 
 				Util.ShowLogs ("Delete Friend Status : " + data);
 
-				rfrCallBack (data.Contains(DB_DELETE_SUCCESS) ? 2 : -3);
+				rfrCallBack (data.Contains(DB_DELETE_SUCCESS) ? FriendsRequestsMenu.FRIEND_REQUEST_REJECTED : FriendsRequestsMenu.FRIEND_REQUEST_REJECT_FAILED);
 			
 			getRequest.Dispose ();
 			getRequest = null;
@@ -419,7 +419,7 @@ public class ServerCommunication {
 			yield return postRequest;
 
 			Util.ShowLogs ("Friend Request Response Data : " + postRequest.text);
-			frsCallBack (postRequest.text.Equals(DB_CREATE_ENTRY_SUCCESS) ? 0 : -1);
+			frsCallBack (postRequest.text.Equals(DB_CREATE_ENTRY_SUCCESS) ? FriendsRequestsMenu.FRIEND_REQUEST_PENDING : FriendsRequestsMenu.FRIEND_REQUEST_CREATE_FAILED);
 
 			postRequest.Dispose ();
 			postRequest = null;
@@ -464,7 +464,7 @@ public class ServerCommunication {
 			JSONObject data = new JSONObject ();
 			data.AddString ("req_usid", requesterUsid);
 			data.AddString ("acc_usid", accepterusid);
-			data.AddInt ("status", 1);
+			data.AddInt ("status", FriendsRequestsMenu.FRIEND_REQUEST_ACCEPTED);
 
 			Util.ShowLogs ("Update Friend Request Data : " + data.ToJsonObjectString ());
 
@@ -477,7 +477,7 @@ public class ServerCommunication {
 			yield return postRequest;
 
 			Util.ShowLogs ("Update Friend Request Response : " + postRequest.text);
-			afrCallBack (postRequest.text.Equals(DB_UPDATE_SUCCESS) ? 1 : -2);
+			afrCallBack (postRequest.text.Equals(DB_UPDATE_SUCCESS) ? FriendsRequestsMenu.FRIEND_REQUEST_ACCEPTED : FriendsRequestsMenu.FRIEND_REQUEST_ACCEPT_FAILED);
 
 			postRequest.Dispose ();
 			postRequest = null;

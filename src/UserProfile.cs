@@ -280,7 +280,7 @@ public class UserProfile : MonoBehaviour {
 
         // In the menu scene the menu and friend buttons are hidden while the profile is open;
         // PopUpCanelButtonTapped restores them.
-        if (sceneName.Equals("MenuScene")) {
+        if (sceneName.Equals(Constants.MENU_SCENE)) {
             if (mainPanel.MenuOpen) {
                 mainPanel.CloseMenuPanel();
             }
@@ -407,42 +407,43 @@ public class UserProfile : MonoBehaviour {
     }
 
     /// <summary>
-    /// Maps delete results onto button states: 2 shows Add Friend, -3 keeps Unfriend.
+    /// Maps delete results onto button states: rejected shows Add Friend, a failed delete keeps
+    /// Unfriend.
     /// </summary>
     private void UnfriendStatusCallBack(int result) {
         switch (result) {
-            case 2:
-                FriendRequestStatusCallBack(2);
+            case FriendsRequestsMenu.FRIEND_REQUEST_REJECTED:
+                FriendRequestStatusCallBack(FriendsRequestsMenu.FRIEND_REQUEST_REJECTED);
                 break;
-            case -3:
-                FriendRequestStatusCallBack(1);
+            case FriendsRequestsMenu.FRIEND_REQUEST_REJECT_FAILED:
+                FriendRequestStatusCallBack(FriendsRequestsMenu.FRIEND_REQUEST_ACCEPTED);
                 break;
         }
     }
 
     /// <summary>
-    /// On declining a request, 2 shows Add Friend and -3 keeps the Accept button.
+    /// On declining a request, rejected shows Add Friend and a failed delete keeps the Accept button.
     /// </summary>
     private void AcceptFriendRequestCallBack(int result) {
         switch (result) {
-            case 2:
-                FriendRequestStatusCallBack(2);
+            case FriendsRequestsMenu.FRIEND_REQUEST_REJECTED:
+                FriendRequestStatusCallBack(FriendsRequestsMenu.FRIEND_REQUEST_REJECTED);
                 break;
-            case -3:
-                FriendRequestStatusCallBack(-2);
+            case FriendsRequestsMenu.FRIEND_REQUEST_REJECT_FAILED:
+                FriendRequestStatusCallBack(FriendsRequestsMenu.FRIEND_REQUEST_ACCEPT_FAILED);
                 break;
         }
     }
 
     /// <summary>
-    /// Shows exactly one friend button by code: 0 or -3 Cancel, 1 Unfriend, -2 or 3 Accept, -1 or 2
-    /// Add. Other codes change nothing.
+    /// Shows exactly one friend button by code: pending or reject failed Cancel, accepted Unfriend,
+    /// accept failed or ACCREJ Accept, create failed or rejected Add. Other codes change nothing.
     /// </summary>
     private void FriendRequestStatusCallBack(int result) {
         switch (result)
         {
-            case 0:
-            case -3:
+            case FriendsRequestsMenu.FRIEND_REQUEST_PENDING:
+            case FriendsRequestsMenu.FRIEND_REQUEST_REJECT_FAILED:
                 if (addFriendButton.activeInHierarchy)
                 {
                     addFriendPopup.SetActive(false);
@@ -462,7 +463,7 @@ public class UserProfile : MonoBehaviour {
                 cancelRequestButton.SetActive(true);
                 break;
 
-            case 1:
+            case FriendsRequestsMenu.FRIEND_REQUEST_ACCEPTED:
                 if (addFriendButton.activeInHierarchy)
                 {
                     addFriendPopup.SetActive(false);
@@ -481,8 +482,8 @@ public class UserProfile : MonoBehaviour {
                 unfriendButton.SetActive(true);
                 break;
 
-            case -2:
-            case 3:
+            case FriendsRequestsMenu.FRIEND_REQUEST_ACCEPT_FAILED:
+            case FriendsRequestsMenu.FRIEND_REQUEST_ACCREJ:
                 if (addFriendButton.activeInHierarchy)
                 {
                     addFriendPopup.SetActive(false);
@@ -502,8 +503,8 @@ public class UserProfile : MonoBehaviour {
                 acceptRequestButton.SetActive(true);
                 break;
 
-            case -1:
-            case 2:
+            case FriendsRequestsMenu.FRIEND_REQUEST_CREATE_FAILED:
+            case FriendsRequestsMenu.FRIEND_REQUEST_REJECTED:
                 if (cancelRequestButton.activeInHierarchy)
                 {
                     cancelRequestPopup.SetActive(false);
@@ -536,18 +537,18 @@ public class UserProfile : MonoBehaviour {
         int action = int.Parse(status);
         Util.ShowLogs("FriendStatusCallBack Status Int : " + action);
         switch (action) {
-            case 0: // REQUESTER SIDE
+            case FriendsRequestsMenu.FRIEND_REQUEST_PENDING: // REQUESTER SIDE
                 cancelRequestButton.SetActive(true);
                 break;
-            case 1: // FRIENDS
+            case FriendsRequestsMenu.FRIEND_REQUEST_ACCEPTED: // FRIENDS
                 unfriendButton.SetActive(true);
                 break;
-            case 3:
+            case FriendsRequestsMenu.FRIEND_REQUEST_ACCREJ:
                 acceptRequestButton.SetActive(true);
                 break;
-            case 2: //DELETED
-            // 100 is treated like a deleted relation and offers Add Friend.
-            case 100:
+            case FriendsRequestsMenu.FRIEND_REQUEST_REJECTED: //DELETED
+            // NOT_FRIEND is treated like a deleted relation and offers Add Friend.
+            case FriendsRequestsMenu.NOT_FRIEND:
                 addFriendButton.SetActive(true);
                 break;
         }
@@ -660,9 +661,9 @@ public class UserProfile : MonoBehaviour {
         friendRequestPojo.acc_name = accepterData.customer_first_name;
         friendRequestPojo.acc_photo = accepterData.profile_picture_url;
         friendRequestPojo.acc_country = accepterData.country;
-        friendRequestPojo.status = 0;
-        // Status 0 marks a new pending request, so a success result of 0 switches to the Cancel
-        // button.
+        friendRequestPojo.status = FriendsRequestsMenu.FRIEND_REQUEST_PENDING;
+        // A new request is pending, so a success result of FRIEND_REQUEST_PENDING switches to the
+        // Cancel button.
         serverCommunication.SetFriendRequestStatusCallBack(FriendRequestStatusCallBack);
         StartCoroutine(serverCommunication.InsertNewFriendRequestEntery(friendRequestPojo));
     }
