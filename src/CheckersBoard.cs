@@ -189,7 +189,7 @@ public class CheckersBoard : MonoBehaviour
 
     private void GeneratePiece(GameObject piece, int x, int y)
     {
-        GameObject obj = Instantiate(piece) as GameObject;
+        GameObject obj = Instantiate(piece);
         obj.transform.SetParent(transform);
         Piece p = obj.GetComponent<Piece>();
 

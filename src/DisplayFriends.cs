@@ -31,7 +31,7 @@ public class DisplayFriends : MonoBehaviour
         userProfile = FindObjectOfType<UserProfile>();
         FriendList = new List<FriendsContent>();
         views = new List<ItemView>();
-        userProfile.SetFriendClosePopupCallBack(new UserProfile.FriendClosePopupDelegate(ClosePopupCallBack));
+        userProfile.SetFriendClosePopupCallBack(ClosePopupCallBack);
         callback += ImageDownloaded;
     }
 
@@ -45,7 +45,7 @@ public class DisplayFriends : MonoBehaviour
     private void FetchFriendData()
     {
         ServerCommunication serverCommunication = new ServerCommunication();
-        serverCommunication.SetFriendListCallBack(new ServerCommunication.GetFriendListCallBack(FriendsDetails));
+        serverCommunication.SetFriendListCallBack(FriendsDetails);
         if (GlobalData.IS_DEBUG)
             StartCoroutine(serverCommunication.GetUserFriendListData("00000000-0000-0000-0000-000000000000"));
         else
@@ -109,7 +109,7 @@ public class DisplayFriends : MonoBehaviour
         FriendsContent[] friendsContents = FriendList.ToArray();
         foreach (FriendsContent friendsContent in friendsContents)
         {
-            GameObject tempObject = Instantiate(preFeb.gameObject) as GameObject;
+            GameObject tempObject = Instantiate(preFeb.gameObject);
             tempObject.transform.SetParent(content, false);
             StartCoroutine(ShowUserDetails(friendsContent, tempObject));
         }

@@ -59,7 +59,7 @@ public class DisplayRequests : MonoBehaviour
         requestList = new List<RequestsContent>();
         displayFriends = FindObjectOfType<DisplayFriends>();
         userProfile = FindObjectOfType<UserProfile>();
-        callback += new ImageDownloadCallback(ImageDownloaded);
+        callback += ImageDownloaded;
         // Closing the profile popup refetches the list, so requests answered from the profile
         // disappear.
         userProfile.SetRequestClosePopupCallBack(ClosePopupCallBack);

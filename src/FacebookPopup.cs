@@ -11,8 +11,7 @@ public class FacebookPopup : MonoBehaviour {
     // BUTTON ACTION INVOKE WHEN TAPPED
     public void FaceBookAdd()
     {
-        bool isFBInstalled = false;
-        isFBInstalled = Util.CheckAppExistanceInAndroid(FB_PKG_NAME);
+        bool isFBInstalled = Util.CheckAppExistanceInAndroid(FB_PKG_NAME);
         Debug.LogError("is FB App Present : "+isFBInstalled);
         Application.OpenURL(isFBInstalled ? FB_APP_URL : FB_BROWSER_URL);
     }

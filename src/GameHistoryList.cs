@@ -46,7 +46,7 @@ public class GameHistoryList : MonoBehaviour
         USID = (GlobalData.IS_DEBUG) ? "00000000-0000-4000-8000-000000000001" : Util.GetPreference(Constants.USER_ID);
         userprofile = FindObjectOfType<UserProfile>();
         views = new List<ItemView>();
-        callback += new ImageDownloadCallback(ImageDownloaded);
+        callback += ImageDownloaded;
         GetGameHistoryData();
     }
 

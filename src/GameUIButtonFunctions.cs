@@ -137,8 +137,8 @@ public class GameUIButtonFunctions : MonoBehaviour
             // After the decrement VisibleMove indexes the move being undone, and the move before
             // it (if any) is highlighted.
             gameSetting.VisibleMove--;
-            List<UnityEngine.Vector2> finalPosition = gameSetting.FinalPositions;
-            List<UnityEngine.Vector2> initialPosition = gameSetting.InitialPositions;
+            List<Vector2> finalPosition = gameSetting.FinalPositions;
+            List<Vector2> initialPosition = gameSetting.InitialPositions;
             gameSetting.MoveTexts[gameSetting.VisibleMove].color = Color.white;
             if (gameSetting.VisibleMove > 0)
             {
@@ -152,8 +152,7 @@ public class GameUIButtonFunctions : MonoBehaviour
                 checkersBoard.EndMoveArea.SetActive(false);
             }
 
-            List<UnityEngine.Vector2> removedPiecePosition = gameSetting.RemovedPiecePositions;
-            int removedPieceCount = gameSetting.RemovedPieces.Count;
+            List<Vector2> removedPiecePosition = gameSetting.RemovedPiecePositions;
             List<int> takenPieceSequence = gameSetting.NoOfTakenPieces;
 
             // Perform Moving Piece
@@ -194,13 +193,12 @@ public class GameUIButtonFunctions : MonoBehaviour
             }
 
             gameSetting.MoveTexts[gameSetting.VisibleMove].color = Color.yellow;
-            List<UnityEngine.Vector2> initialPositions = gameSetting.InitialPositions;
-            List<UnityEngine.Vector2> finalPositions = gameSetting.FinalPositions;
+            List<Vector2> initialPositions = gameSetting.InitialPositions;
+            List<Vector2> finalPositions = gameSetting.FinalPositions;
             checkersBoard.MoveArea((int)initialPositions[gameSetting.VisibleMove].x, (int)initialPositions[gameSetting.VisibleMove].y,
                                     (int)finalPositions[gameSetting.VisibleMove].x, (int)finalPositions[gameSetting.VisibleMove].y);
 
-            List<UnityEngine.Vector2> removedPiecePosition = gameSetting.RemovedPiecePositions;
-            int removedPieceCount = gameSetting.RemovedPieces.Count;
+            List<Vector2> removedPiecePosition = gameSetting.RemovedPiecePositions;
             List<int> takenPieceSequence = gameSetting.NoOfTakenPieces;
 
             // Perform Moving Piece
@@ -212,7 +210,7 @@ public class GameUIButtonFunctions : MonoBehaviour
             // Perform Removed Pieces.
             for (int takenCount = takenPieceSequence[gameSetting.VisibleMove]; takenCount > 0; takenCount--)
             {
-                gameSetting.RemoveIndex = gameSetting.RemoveIndex + 1;
+                gameSetting.RemoveIndex++;
                 int removeX = (int)removedPiecePosition[gameSetting.RemoveIndex].x;
                 int removeY = (int)removedPiecePosition[gameSetting.RemoveIndex].y;
                 GameObject removedPiece = gameSetting.RemovedPieces[gameSetting.RemoveIndex];
@@ -225,8 +223,7 @@ public class GameUIButtonFunctions : MonoBehaviour
     }
     public void DefualtAd()
     {
-        FacebookPopup facebookPopup;
-        facebookPopup = FindObjectOfType<FacebookPopup>();
+        FacebookPopup facebookPopup = FindObjectOfType<FacebookPopup>();
         facebookPopup.FaceBookAdd();
 
     }

@@ -26,7 +26,7 @@ public class Piece : MonoBehaviour
     /// </summary>
     private void CheckExtraMove(Sides side, int x, int y)
     {
-        if (side == Sides.Left & x > 1 &&
+        if (side == Sides.Left && x > 1 &&
             checkersBoard.Pieces[x - 1, y] != null && checkersBoard.Pieces[x - 2, y] == null)
         {
             CheckValidSlots(x - 2, y);

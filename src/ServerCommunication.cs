@@ -171,10 +171,7 @@ public class ServerCommunication {
 			WWW getRequest = new WWW (CUSTOMER_SERVER_URL + "/" + usid);
 			yield return getRequest;
 
-			#pragma warning disable CS0219 // The variable 'data' is assigned but its value is never used
-			string data = "";
-			#pragma warning restore CS0219 // The variable 'data' is assigned but its value is never used
-			data = getRequest.text.ToString ();
+			string data = getRequest.text;
 			Util.ShowLogs ("User Details DATA : " + data);
 
 			// A failed request (network or server error) leaves the saved details as they are.
@@ -197,10 +194,7 @@ public class ServerCommunication {
 			WWW getRequest = new WWW (APP_VERSION_URL);
 			yield return getRequest;
 
-			#pragma warning disable CS0219 // The variable 'data' is assigned but its value is never used
-			string data = "";
-			#pragma warning restore CS0219 // The variable 'data' is assigned but its value is never used
-			data = getRequest.text.ToString ();
+			string data = getRequest.text;
 
 			Util.ShowLogs ("App Version Data : " + data);
 			apCallBack (!data.Equals (JSONObject.EMPTY_JSON_OBJECT) && !data.Equals (string.Empty) ? JsonUtility.FromJson<AppVersionCheck> (data) : null);
@@ -216,10 +210,7 @@ public class ServerCommunication {
 			WWW getRequest = new WWW (LEADERBOARD_URL + usid);
 			yield return getRequest;
 
-			#pragma warning disable CS0219 // The variable 'data' is assigned but its value is never used
-			string data = "";
-			#pragma warning restore CS0219 // The variable 'data' is assigned but its value is never used
-			data = getRequest.text.ToString ();
+			string data = getRequest.text;
 
 			Util.ShowLogs ("Get LeaderBoard DATA : " + data);
 
@@ -236,11 +227,7 @@ public class ServerCommunication {
 			WWW getRequest = new WWW (GAME_HISTORY_URL + usid);
 			yield return getRequest;
 
-			#pragma warning disable CS0219 // The variable 'data' is assigned but its value is never used
-			string data = "";
-			#pragma warning restore CS0219 // The variable 'data' is assigned but its value is never used
-
-			data = getRequest.text.ToString ();
+			string data = getRequest.text;
 
 			Util.ShowLogs ("Get Game History DATA : " + data);
 
@@ -257,10 +244,7 @@ public class ServerCommunication {
 			WWW getRequest = new WWW (FRIEND_URL + "?customerID=" + usid);
 			yield return getRequest;
 
-			#pragma warning disable CS0219 // The variable 'data' is assigned but its value is never used
-			string data = "";
-			#pragma warning restore CS0219 // The variable 'data' is assigned but its value is never used
-			data = getRequest.text.ToString ();
+			string data = getRequest.text;
 
 			Util.ShowLogs ("Get Friend List DATA : " + data);
 
@@ -278,10 +262,7 @@ public class ServerCommunication {
 			
 			yield return getRequest;
 
-			#pragma warning disable CS0219 // The variable 'data' is assigned but its value is never used
-			string data = "";
-			#pragma warning restore CS0219 // The variable 'data' is assigned but its value is never used
-			data = getRequest.text.ToString ();
+			string data = getRequest.text;
 
 			Util.ShowLogs ("Get Friend Request List DATA : " + data);
 
@@ -299,10 +280,7 @@ public class ServerCommunication {
 			
 			yield return getRequest;
 
-			#pragma warning disable CS0219 // The variable 'data' is assigned but its value is never used
-			string data = "";
-			#pragma warning restore CS0219 // The variable 'data' is assigned but its value is never used
-			data = getRequest.text.ToString ();
+			string data = getRequest.text;
 
 			Util.ShowLogs ("Get Friend Status : " + data);
 
@@ -319,10 +297,7 @@ public class ServerCommunication {
 			WWW getRequest = new WWW (DELETE_FRIEND_URL + requesterUsid + "&ID2=" + accepterUsid);
 			yield return getRequest;
 
-				#pragma warning disable CS0219 // The variable 'data' is assigned but its value is never used
-				string data = "";
-				#pragma warning restore CS0219 // The variable 'data' is assigned but its value is never used
-				data = getRequest.text.ToString ();
+				string data = getRequest.text;
 
 				data = data.Replace ('"', ' ');
 
@@ -344,10 +319,7 @@ public class ServerCommunication {
 			WWW getRequest = new WWW (USER_EXISTS_CHECK_URL + fbId);
 			yield return getRequest;
 
-#pragma warning disable CS0219 // The variable 'data' is assigned but its value is never used
-			string data = "";
-			#pragma warning restore CS0219 // The variable 'data' is assigned but its value is never used
-			data = getRequest.text;
+			string data = getRequest.text;
 
 			Util.ShowLogs ("User Registered Status : " + data);
 			ueCallBack (data.Equals("0"));
@@ -370,10 +342,7 @@ public class ServerCommunication {
 			WWW postRequest = new WWW(CUSTOMER_SERVER_URL,jsonData,header);
 			yield return postRequest;
 
-			#pragma warning disable CS0219 // The variable 'data' is assigned but its value is never used
-			string data = "";
-			#pragma warning restore CS0219 // The variable 'data' is assigned but its value is never used
-			data = postRequest.text.ToString ();
+			string data = postRequest.text;
 
 			Util.ShowLogs ("New User Register Response  : " + data);
 

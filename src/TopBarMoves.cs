@@ -12,10 +12,6 @@ public class TopBarMoves : MonoBehaviour
 	private CheckersBoard checkersBoard;
 	private GameSettings gameSettings;
 
-    public TopBarMoves() 
-    {
-	}
-
 	private void Awake() 
     {
         uiButtons = FindObjectOfType<GameUIButtonFunctions>();

@@ -571,7 +571,6 @@ public class UserProfile : MonoBehaviour {
         if (noGamePlayed.activeInHierarchy) {
             noGamePlayed.SetActive(false);
         }
-        int i = 1;
         // Each row's coroutine starts at once; the row stays blank until its photo arrives.
         foreach (History historyObject in gameHistory.adoopemessage)
         {
@@ -584,7 +583,6 @@ public class UserProfile : MonoBehaviour {
                 });
             }
             StartCoroutine(ShowUserDetails(historyObject, gameObject));
-            i++;
         }
     }
 
