@@ -103,10 +103,10 @@ public class CheckersBoard : MonoBehaviour
             {
                 string[] points = move.Split(':');
 
-                int x3 = int.Parse(points[0]);
-                int y3 = int.Parse(points[1]);
-                int x4 = int.Parse(points[2]);
-                int y4 = int.Parse(points[3]);
+                int x1 = int.Parse(points[0]);
+                int y1 = int.Parse(points[1]);
+                int x2 = int.Parse(points[2]);
+                int y2 = int.Parse(points[3]);
 
                 gameSettings.PlayerTurn = (Util.IsEven(count)) ? GameSettings.Turn.White : GameSettings.Turn.Black;
 
@@ -117,13 +117,13 @@ public class CheckersBoard : MonoBehaviour
                 {
                     isLastPiece = true;
                     gameSettings.ShowConnectingPopup(false);
-                    StartCoroutine(DelayMove(x3, y3, x4, y4));
+                    StartCoroutine(DelayMove(x1, y1, x2, y2));
                 }
                 else
                 {
-                    StartMove(x3, y3);
-                    ShowEnimation(x3, y3);
-                    EndMove(x3, y3, x4, y4, RECIEVER);
+                    StartMove(x1, y1);
+                    ShowEnimation(x1, y1);
+                    EndMove(x1, y1, x2, y2, RECIEVER);
                 }
 
                 count++;

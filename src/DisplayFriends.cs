@@ -57,22 +57,22 @@ public class DisplayFriends : MonoBehaviour
     /// </summary>
     ItemView InitializeLeftItemView(GameObject viewGameObject, FriendsContent pojoObject, Sprite finalImage)
     {
-        ItemView views = new ItemView(viewGameObject.transform);
-        views.userName.text = pojoObject.name;
+        ItemView itemView = new ItemView(viewGameObject.transform);
+        itemView.userName.text = pojoObject.name;
         // Expects a yyyy-MM-dd prefix before 'T'. Month "03" selects MONTHS[2], and the year comes
         // from the first part.
         string[] data = pojoObject.last_modified_datetime.Split('T')[0].Split('-');
-        views.friendSince.text = "Friend since: " + Constants.MONTHS[int.Parse(data[1]) - 1] + " " + data[0];
+        itemView.friendSince.text = "Friend since: " + Constants.MONTHS[int.Parse(data[1]) - 1] + " " + data[0];
         // Spaces are removed to match flag resource names. "N.A" falls back to the Earth flag.
         string country = pojoObject.country.Replace(" ",string.Empty);
-        views.userFlag.sprite = Resources.Load<Sprite>("Country Flags/flag-of-" + (!country.Equals("N.A") ? country : "Earth"));
-        views.userImage.sprite = finalImage;
+        itemView.userFlag.sprite = Resources.Load<Sprite>("Country Flags/flag-of-" + (!country.Equals("N.A") ? country : "Earth"));
+        itemView.userImage.sprite = finalImage;
         // The lambda captures this row's friend, so each button opens its own profile.
-        views.userImage.GetComponent<Button>().onClick.AddListener(() =>
+        itemView.userImage.GetComponent<Button>().onClick.AddListener(() =>
         {
             UserPicClicked(pojoObject.usid);
         });
-        return views;
+        return itemView;
     }
 
     /// <summary>

@@ -33,7 +33,7 @@ public class GameHistoryList : MonoBehaviour
 
     private string USID;
     List<ItemView> views;
-    UserProfile userprofile;
+    UserProfile userProfile;
 
     private delegate void ImageDownloadCallback(Sprite image, History pojoObject, GameObject gameObject);
     ImageDownloadCallback callback;
@@ -44,7 +44,7 @@ public class GameHistoryList : MonoBehaviour
         GlobalData.Is_Prefeb_Clicked = false;
         // Take if from Login.
         USID = (GlobalData.IS_DEBUG) ? "00000000-0000-4000-8000-000000000001" : Util.GetPreference(Constants.USER_ID);
-        userprofile = FindObjectOfType<UserProfile>();
+        userProfile = FindObjectOfType<UserProfile>();
         views = new List<ItemView>();
         callback += ImageDownloaded;
         GetGameHistoryData();
@@ -160,7 +160,7 @@ public class GameHistoryList : MonoBehaviour
         if (!GlobalData.Is_Prefeb_Clicked)
         {
             GlobalData.Is_Prefeb_Clicked = true;
-            userprofile.GetUserDetails(usid);
+            userProfile.GetUserDetails(usid);
         }
 
     }

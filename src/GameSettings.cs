@@ -861,9 +861,9 @@ public class GameSettings : MonoBehaviour
             BlackTime += 2f;
             UpdateBlackTimer();
             PlayerTurn = Turn.White;
-            bool isWhite = Usid.Equals(GameStart.bUSID);
-            bottomPieceImage.SetActive(!isWhite);
-            topPieceImage.SetActive(isWhite);
+            bool isOpponentTurn = Usid.Equals(GameStart.bUSID);
+            bottomPieceImage.SetActive(!isOpponentTurn);
+            topPieceImage.SetActive(isOpponentTurn);
         }
         else if (PlayerTurn == Turn.White)
         {
@@ -872,24 +872,24 @@ public class GameSettings : MonoBehaviour
             WhiteTime += 2f;
             UpdateWhiteTimer();
             PlayerTurn = Turn.Black;
-            bool isBlack = Usid.Equals(GameStart.wUSID);
-            bottomPieceImage.SetActive(!isBlack);
-            topPieceImage.SetActive(isBlack);
+            bool isOpponentTurn = Usid.Equals(GameStart.wUSID);
+            bottomPieceImage.SetActive(!isOpponentTurn);
+            topPieceImage.SetActive(isOpponentTurn);
         }
     }
 
     // Records Moves made by players
     public void RecordMove(Vector2 start, int x, int y)
     {
-        GameObject text1 = null;
+        GameObject moveTextObject = null;
         Text move = null;
         if (PlayerTurn == Turn.Black)
         {
-            GameObject text = Instantiate(indexObject, movesTransform);
-            Text index = text.GetComponent<Text>();
+            GameObject indexTextObject = Instantiate(indexObject, movesTransform);
+            Text index = indexTextObject.GetComponent<Text>();
             index.text = "  " + moveNumber + ".  ";
-            text1 = Instantiate(textObject, movesTransform);
-            move = text1.GetComponent<Text>();
+            moveTextObject = Instantiate(textObject, movesTransform);
+            move = moveTextObject.GetComponent<Text>();
 
             move.text += horizontalPositions[(int)start.x] + ((int)start.y + 1) + horizontalPositions[x] + (y + 1);
 
@@ -898,8 +898,8 @@ public class GameSettings : MonoBehaviour
         }
         else if (PlayerTurn == Turn.White)
         {
-            text1 = Instantiate(textObject, movesTransform);
-            move = text1.GetComponent<Text>();
+            moveTextObject = Instantiate(textObject, movesTransform);
+            move = moveTextObject.GetComponent<Text>();
 
             moveNumber += 1;
             move.text += horizontalPositions[(int)start.x] + ((int)start.y + 1) + horizontalPositions[x] + (y + 1);
@@ -1053,19 +1053,19 @@ public class GameSettings : MonoBehaviour
                         winText.text = GameStart.wFName + " wins" + (method == WinMethod.NoMoreMoves ? string.Empty : " by " + winMethod[(int)method]);
 
                         // Update user details
-                        JSONObject jsoBlack = new JSONObject();
-                        jsoBlack.AddString("usid", GameStart.wUSID);
-                        jsoBlack.AddInt("total_games_won_as_white", GameStart.wTotWAsWhite + 1);
-                        jsoBlack.AddInt("total_games_as_white", GameStart.wTotAsWhite + 1);
-                        jsoBlack.AddDouble("rating", gameOver.white_elo_post);
                         JSONObject jsoWhite = new JSONObject();
-                        jsoWhite.AddString("usid", GameStart.bUSID);
-                        jsoWhite.AddInt("total_games_lost_as_black", GameStart.bTotLAsBlack + 1);
-                        jsoWhite.AddInt("total_games_as_black", GameStart.bTotAsBlack + 1);
-                        jsoWhite.AddDouble("rating", gameOver.black_elo_post);
+                        jsoWhite.AddString("usid", GameStart.wUSID);
+                        jsoWhite.AddInt("total_games_won_as_white", GameStart.wTotWAsWhite + 1);
+                        jsoWhite.AddInt("total_games_as_white", GameStart.wTotAsWhite + 1);
+                        jsoWhite.AddDouble("rating", gameOver.white_elo_post);
+                        JSONObject jsoBlack = new JSONObject();
+                        jsoBlack.AddString("usid", GameStart.bUSID);
+                        jsoBlack.AddInt("total_games_lost_as_black", GameStart.bTotLAsBlack + 1);
+                        jsoBlack.AddInt("total_games_as_black", GameStart.bTotAsBlack + 1);
+                        jsoBlack.AddDouble("rating", gameOver.black_elo_post);
                         
-                        StartCoroutine(sc.UpdateUserDetails(jsoBlack.ToJsonObjectString(), SceneManager.GetActiveScene().name));
                         StartCoroutine(sc.UpdateUserDetails(jsoWhite.ToJsonObjectString(), SceneManager.GetActiveScene().name));
+                        StartCoroutine(sc.UpdateUserDetails(jsoBlack.ToJsonObjectString(), SceneManager.GetActiveScene().name));
                     }
                     StartCoroutine(sc.InsertGameOverData(gameOver));
 

@@ -38,10 +38,10 @@ public class JSONObject{
 
 	public string ToJsonObjectString(){
 		jsonObjectBuilder.Length = 0;
-		foreach (KeyValuePair<string,object> centry in jsonDict)
+		foreach (KeyValuePair<string,object> entry in jsonDict)
 		{
-			string key = centry.Key;
-			object value = centry.Value;
+			string key = entry.Key;
+			object value = entry.Value;
 
 			if (value is int) {
 				jsonObjectBuilder.Append("\"" + key + "\":" + (int)value + ",");
@@ -70,9 +70,9 @@ public class JSONObject{
 		return (partialJson.Length > 0) ? "{" + partialJson.Remove (partialJson.Length  - 1) + "}" : JSONObject.EMPTY_JSON_OBJECT;
 	}
 
-	public string ToJsonArrayString(JSONObject[] jsonFactory){
+	public string ToJsonArrayString(JSONObject[] jsonObjects){
 		jsonArrayBuilder.Length = 0;
-		foreach (JSONObject jo in jsonFactory) {
+		foreach (JSONObject jo in jsonObjects) {
 			string currentJO = jo.ToJsonObjectString ();
 			
 			if (!currentJO.Equals (JSONObject.EMPTY_JSON_OBJECT)) {

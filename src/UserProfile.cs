@@ -187,14 +187,14 @@ public class UserProfile : MonoBehaviour {
         // The opponent's photo is loaded: when this player was black the white photo is used,
         // otherwise the black one.
         string imageUrl = Usid.Equals(historyObject.black_customer_usid) ? historyObject.wphoto : historyObject.bphoto;
-        WWW url = new WWW(imageUrl);
-        yield return url;
+        WWW www = new WWW(imageUrl);
+        yield return www;
 
-        Texture2D texture = url.texture;
+        Texture2D texture = www.texture;
         Sprite userProfilePic = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2());
 
-        url.Dispose();
-        url = null;
+        www.Dispose();
+        www = null;
 
         // The row is added to views only here, so a failed or slow download delays that row's
         // details; a row destroyed meanwhile (the list cleared or reloaded) is skipped.
@@ -245,8 +245,8 @@ public class UserProfile : MonoBehaviour {
         gameHeaderFirst.text = content.usid.Equals(requesterData.usid) ? "MY GAMES" : content.customer_first_name.ToUpper() + "'s GAMES";
         gameHeaderSecond.text = content.usid.Equals(requesterData.usid) ? "MY GAMES" : content.customer_first_name.ToUpper() + "'s GAMES";
 
-        WWW url = new WWW(content.profile_picture_url);
-        yield return url;
+        WWW www = new WWW(content.profile_picture_url);
+        yield return www;
 
         string country = content.country.Replace(" ", string.Empty);
         // create_datetime is expected as ISO "yyyy-MM-ddT..."; for example "2019-03-05T10:00"
@@ -256,7 +256,7 @@ public class UserProfile : MonoBehaviour {
         string month = createTime.Split('-')[1];
         string year = createTime.Split('-')[0];
 
-        Texture2D texture = url.texture;
+        Texture2D texture = www.texture;
         playerProfilePicture.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2());
         playerName.text = content.customer_first_name;
         playerCreatedDate.text = " " + Constants.MONTHS[int.Parse(month) - 1] + " " + year;
@@ -295,8 +295,8 @@ public class UserProfile : MonoBehaviour {
         // Clears the reload guard set by ReloadProfile once the new profile is on screen.
         GlobalData.Is_Prefeb_Clicked = false;
 
-        url.Dispose();
-        url = null;
+        www.Dispose();
+        www = null;
     }
 
     /// <summary>
