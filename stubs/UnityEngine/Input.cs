@@ -26,7 +26,6 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; private set; }
         public static Touch[] touches => Engine.Locked(() => (Touch[])current.Clone());
-        public static int touchCount => current.Length;
 
         public static bool GetMouseButtonDown(int button) => button == 0 && down;
         public static bool GetMouseButton(int button) => button == 0 && held;

@@ -58,7 +58,7 @@ namespace UnityEngine
                 double now = Now;
                 frameCount++;
                 Time.deltaTime = (float)(now - lastFrame);
-                Time.time = (float)(lastFrame = now);
+                lastFrame = now;
                 Input.BeginFrame();
             }
             List<Component> live = LiveComponents();
@@ -143,7 +143,7 @@ namespace UnityEngine
                 activeScene = "";
                 building = false;
                 frameCount = 0;
-                lastFrame = Time.deltaTime = Time.time = 0;
+                lastFrame = Time.deltaTime = 0;
                 clock.Restart();
                 Input.Clear();
             }
@@ -462,11 +462,10 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>deltaTime is the wall-clock length of the frame; time the wall clock at its start.</summary>
+    /// <summary>deltaTime is the wall-clock length of the frame.</summary>
     public static class Time
     {
         public static float deltaTime { get; internal set; }
-        public static float time { get; internal set; }
     }
 }
 
