@@ -125,7 +125,6 @@ namespace UnityEngine
             }
         }
 
-        public bool orthographic => true;
         public Ray ScreenPointToRay(Vector3 position) => new Ray(ScreenToWorldPoint(position), Vector3.forward);
         public Vector3 ScreenToWorldPoint(Vector3 position) => new Vector3(position.x - Screen.width / 2f, position.y - Screen.height / 2f, position.z - 10);
     }

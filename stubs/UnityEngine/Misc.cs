@@ -68,8 +68,6 @@ namespace UnityEngine
             }
         }
 
-        public static string GetString(string key) => GetString(key, "");
-
         public static string GetString(string key, string defaultValue)
         {
             lock (Gate)
@@ -172,7 +170,6 @@ namespace UnityEngine
 
         public void Call(string methodName, params object[] args) => Answer<object>("Call", methodName, args);
         public T Call<T>(string methodName, params object[] args) => Answer<T>("Call", methodName, args);
-        public void CallStatic(string methodName, params object[] args) => Answer<object>("CallStatic", methodName, args);
         public T CallStatic<T>(string methodName, params object[] args) => Answer<T>("CallStatic", methodName, args);
         public T Get<T>(string fieldName) => Answer<T>("Get", fieldName, null);
         public T GetStatic<T>(string fieldName) => Answer<T>("GetStatic", fieldName, null);

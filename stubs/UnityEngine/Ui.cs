@@ -80,24 +80,18 @@ namespace UnityEngine
     /// <summary>A sprite over a texture; it keeps the texture's name.</summary>
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture?.name };
+            return new Sprite { name = texture?.name };
         }
     }
 
-    /// <summary>No art ships: a Sprite or Texture2D asked for is a blank placeholder named by its path.</summary>
+    /// <summary>No art ships: a Sprite asked for is a blank placeholder named by its path.</summary>
     public static class Resources
     {
         public static T Load<T>(string path) where T : Object
         {
-            Texture2D texture = new Texture2D(1, 1) { name = path };
-            if (typeof(T) == typeof(Texture2D)) return texture as T;
-            return typeof(T) == typeof(Sprite) ? Sprite.Create(texture, new Rect(0, 0, 1, 1), Vector2.zero) as T : null;
+            return typeof(T) == typeof(Sprite) ? Sprite.Create(new Texture2D(1, 1) { name = path }, new Rect(0, 0, 1, 1), Vector2.zero) as T : null;
         }
     }
 

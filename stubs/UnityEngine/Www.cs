@@ -54,7 +54,6 @@ namespace UnityEngine
                 foreach (KeyValuePair<string, string> header in headers ?? new Dictionary<string, string>())
                 {
                     if (header.Key.Equals("Content-Type", StringComparison.OrdinalIgnoreCase)) http.ContentType = header.Value;
-                    else if (header.Key.Equals("Accept", StringComparison.OrdinalIgnoreCase)) http.Accept = header.Value;
                     else http.Headers[header.Key] = header.Value;
                 }
                 if (postData != null)
